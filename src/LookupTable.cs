@@ -359,15 +359,18 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                         {
                             try
                             {    
-                                // Only a FormatException is caught here. A value too large for a
-                                // short or int makes Convert throw OverflowException, which leaves
-                                // this method unhandled.
+                                // A value too large for a short or int is as invalid as one that
+                                // is no number.
                                 if (type == EvalVariantType.Short)
                                     Convert.ToInt16(sVal);
                                 else if (type == EvalVariantType.Long)
                                     Convert.ToInt32(sVal);
                             }
                             catch (FormatException)
+                            {
+					            valRet = ValidationError.InvalidValueInInput;
+                            }
+                            catch (OverflowException)
                             {
 					            valRet = ValidationError.InvalidValueInInput;
                             }
@@ -552,8 +555,10 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
             ArrayList arSorted = new ArrayList();
             foreach (DataRow dr in Rows)
             {
-                // The moved rows are placed just before drMoveTo. When drMoveTo is null or not
-                // found, they are never re-added, so they drop out of arSorted.
+                if (dr.RowState == DataRowState.Deleted)
+                    continue;
+
+                // The moved rows are placed just before drMoveTo.
                 if (Object.ReferenceEquals(dr, drMoveTo))
                     arSorted.AddRange(rowsToMove);
 
@@ -571,6 +576,10 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                 if (!bPresent)
                     arSorted.Add(dr);
             }
+            // With no drMoveTo they follow the other data rows; the special rows keep their
+            // weights, so they stay below.
+            if (drMoveTo == null)
+                arSorted.AddRange(rowsToMove);
             
             // Set the row weights for all Data, and New rows.            
             int nWeight = 1;
@@ -997,6 +1006,8 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 		    RowType rowType;
 		    foreach (DataRow dr in sortTable.Rows)
 		    {
+			    if (dr.RowState == DataRowState.Deleted)
+				    continue;
 			    rowType = (RowType) dr[ColumnName.RowType];
 			    if (rowType == RowType.Data || rowType == RowType.New)
 				    arRows.Add(dr);
@@ -1017,13 +1028,15 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 		    // Update the row weights.
 		    mnNextDataRowWeight = 1;
 
-		    // Overwrite each row of this table with the matching row of the sorted copy.
-		    for (int i=0; i<Rows.Count; i++)
+		    // Overwrite each live row of this table with the matching row of the sorted copy.
+		    int i = 0;
+		    foreach (DataRow dest in Rows)
 		    {
+			    if (dest.RowState == DataRowState.Deleted)
+				    continue;
 			    // Row objects keep their identity and only their values change, so DataRow
 			    // references held elsewhere now point at different content.
-			    DataRow src = (DataRow) arRows[i];
-			    DataRow dest = Rows[i];
+			    DataRow src = (DataRow) arRows[i++];
 			    foreach (DataColumn dc in Columns)
 				    dest[dc.ColumnName] = src[dc.ColumnName];
 			    if (IsDataRow(dest) || IsNewRow(dest))

@@ -7,8 +7,6 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 using Microsoft.Win32;
-using Autodesk.AutoCAD.Colors;
-using Autodesk.AutoCAD.Geometry;
 
 
 namespace Autodesk.AutoCAD.AuthoringEnvironment
@@ -144,7 +142,6 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
         /// <param name="dr"></param>
         public static void Print(DataRow dr)
         {
-            // Builds the text, but never outputs or returns it.
             bool firstItem = true;
             string str = "";
 
@@ -162,6 +159,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 			    
                 firstItem = false;
             }
+            Debug.Write(str);
         }
 
         /// <summary>
