@@ -10,7 +10,7 @@ using Microsoft.Win32;
 namespace Autodesk.AutoCAD.AuthoringEnvironment
 {
     /// <summary>
-    /// The lookup table editor: a grid bound to the LookupTable of one lookup action.
+    /// The lookup table editor: a grid that shows and edits the LookupTable of one lookup action.
     /// </summary>
     internal class LookupDialog : Form
     {
@@ -26,7 +26,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
         internal string msMenuColumn;
         internal Button OkBtn;
         internal Button CancelBtn;
-        internal Button AddPropertiesBtn;
+        private Button AddPropertiesBtn;
 
         public LookupDialog(ObjectId lookupActionId)
         {
@@ -175,10 +175,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
             if (current.X >= 0 && current.X < mGrid.Columns.Count && current.Y < mGrid.Rows.Count)
                 mGrid.CurrentCell = mGrid[current.X, current.Y];
             if (rowIndexes.Count > 0)
-                mGrid.ClearSelection();
-            foreach (int i in rowIndexes)
-                if (i < mGrid.Rows.Count)
-                    mGrid.Rows[i].Selected = true;
+                SelectGridRows(rowIndexes);
         }
 
         private static bool IsOutputColumn(LookupColumn lc)
@@ -265,7 +262,8 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
         {
             mGrid.ClearSelection();
             foreach (int i in rowIndexes)
-                mGrid.Rows[i].Selected = true;
+                if (i < mGrid.Rows.Count)
+                    mGrid.Rows[i].Selected = true;
         }
 
         #region Grid events

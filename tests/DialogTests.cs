@@ -42,6 +42,10 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment.Tests
             Assert.Equal("Size", dialog.Grid.Columns[1].HeaderText);
             Assert.Equal("10,Small;20,Medium;,;,None;," + LocalResources.GetString("ReadOnly"), Drawing.Shown(dialog));
             Assert.Equal(LocalResources.GetString("UnmatchedRow"), dialog.Grid.Rows[3].HeaderCell.Value);
+            dialog.Grid.CurrentCell = dialog.Grid[0, 3];
+            Assert.False(dialog.Grid.BeginEdit(true));
+            dialog.Grid.CurrentCell = dialog.Grid[1, 3];
+            Assert.True(dialog.Grid.BeginEdit(true));
         }
 
         [Fact]
