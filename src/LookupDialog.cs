@@ -145,6 +145,9 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
             foreach (DataGridViewRow gr in mGrid.SelectedRows)
                 rowIndexes.Add(gr.Index);
             mGrid.Rows.Clear();
+            // A grid takes no rows while the table has no property left.
+            if (mGrid.Columns.Count < 1)
+                return;
             foreach (DataRowView drv in mView)
             {
                 DataRow dr = drv.Row;
@@ -547,7 +550,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                 string sWidths = key.GetValue(RegistryKeys.ColumnWidths) as string;
                 if (sWidths == null)
                     return;
-                string[] widths = sWidths.Split(',');
+                string[] widths = sWidths.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 int i = 0;
                 foreach (DataGridViewColumn gc in mGrid.Columns)
                     if (i < widths.Length)

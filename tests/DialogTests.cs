@@ -200,6 +200,11 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment.Tests
             dialog.DeleteProperty_Click(null, EventArgs.Empty);
             dialog.msMenuColumn = dialog.Grid.Columns[2].Name;
             dialog.DeleteProperty_Click(null, EventArgs.Empty);
+            for (int i = 0; i < 2; i++)
+            {
+                dialog.msMenuColumn = dialog.Grid.Columns[0].Name;
+                dialog.DeleteProperty_Click(null, EventArgs.Empty);
+            }
             Assert.Equal(LocalResources.GetString("NoLookupParameter"), Ok(dialog));
 
             dialog.CancelBtn.PerformClick();
