@@ -35,6 +35,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 
 			// Shown through the host's modal call so the dialog is parented to the host window.
 			DialogResult result = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(lkupDlg);
+			lkupDlg.Dispose();
 			return (result == DialogResult.OK);
 		}
 	}

@@ -1140,6 +1140,8 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
             mnNextDataRowWeight = 1;
 			foreach (DataRow dr in Rows)
 			{
+				if (dr.RowState == DataRowState.Deleted)
+					continue;
 				if (IsDataRow(dr) || IsNewRow(dr))
 				    dr[ColumnName.RowWeight] = mnNextDataRowWeight++;
 			}

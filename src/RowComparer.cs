@@ -59,7 +59,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                         try
                         {
                             // Parsing uses the current culture, so "1,5" and "1.5" read
-                            // differently by locale; a text that won't parse compares as equal.
+                            // differently by locale.
                             double d1 = System.Convert.ToDouble(s1);
                             double d2 = System.Convert.ToDouble(s2);
                             // Numeric order, so "9" sorts before "10", while string order would
@@ -68,7 +68,12 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                         }
                         catch (System.FormatException)
                         {
-                            return 0;
+                            // A text that won't parse sorts after every number, and in string
+                            // order among the other such texts.
+                            double d;
+                            bool bNumber1 = Double.TryParse(s1, out d);
+                            bool bNumber2 = Double.TryParse(s2, out d);
+                            return (bNumber1 == bNumber2) ? s1.CompareTo(s2) : (bNumber1 ? -1 : 1);
                         }
                     }
                     else

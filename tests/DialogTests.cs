@@ -115,7 +115,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment.Tests
         }
 
         [Fact]
-        public void SortsAfterACommittedRowIsDeleted()
+        public void SortsAndInsertsAfterACommittedRowIsDeleted()
         {
             ObjectId actionId = Drawing.Open("10", "Small", "9", "Tiny", "100", "Large");
             LookupDialog dialog = Show(actionId);
@@ -127,6 +127,9 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment.Tests
             dialog.SortAscending_Click(null, EventArgs.Empty);
 
             Assert.StartsWith("9,Tiny;10,Small;,;,None;", Drawing.Shown(dialog));
+            Drawing.Select(dialog, 1);
+            dialog.InsertRow_Click(null, EventArgs.Empty);
+            Assert.StartsWith("9,Tiny;,;10,Small;,;,None;", Drawing.Shown(dialog));
         }
 
         [Fact]
