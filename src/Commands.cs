@@ -13,10 +13,10 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 			string strErrMsg;
 
 			Editor ed = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
-			short bkgdEdit = (short)Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("BLOCKEDITOR");
+			short blockEditor = (short)Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("BLOCKEDITOR");
 
 			// The command needs the block editor; BLOCKEDITOR is zero outside it.
-			if (bkgdEdit == 0)
+			if (blockEditor == 0)
 			{
 				// Cannot run this command in non-bedit mode.
 				strErrMsg = LocalResources.GetString("CmdNotAllowed");
