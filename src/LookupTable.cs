@@ -479,7 +479,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 
             // Set the value for the default output value for
             // for "Unmatched" rows, which are not input columns.
-			DataRow drUnmatched = (DataRow) GetRow(RowType.Unmatched);
+			DataRow drUnmatched = GetRow(RowType.Unmatched);
 			if (drUnmatched != null)
 			{
 				string sOutputUnmatched = LocalResources.GetString("OutputUnmatched");
@@ -687,7 +687,6 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 				LookupColumnDescriptor colDesc;
 				string sColName;
 				string strVal;
-				object objVal;
 				for (j=0; j<nCols; j++)
 				{
 					// This assumes the descriptor collection is ordered the same way as the flat
@@ -697,9 +696,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 					// The action hands back the cells as one flat row-major array, so cell (i, j)
 					// sits at i*nCols+j. With 3 columns, row 2 column 1 is element 7.
 					strVal = (string) table.GetValue(i*nCols+j);
-					EvalVariantType type = (EvalVariantType) colDesc.PropertyType;
-					objVal = strVal;
-					dr[sColName] = objVal;
+					dr[sColName] = strVal;
 				}
 				
 				dr[ColumnName.RowType] = (int) RowType.Data;
@@ -833,7 +830,6 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
             }
 
             DataRow drUnmatched = null;
-			int nColDescColCnt = colDescCol.Count;			
 
             // Build the row collection to pass to the BlockLookupAction.
             // Copy data from rows to match index order of permuted columns.
@@ -848,7 +844,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                 // row.
                 if (rowType != RowType.Data)
                 {
-                    if ((RowType) drSource[ColumnName.RowType] == RowType.Unmatched)
+                    if (rowType == RowType.Unmatched)
                         drUnmatched = drSource;
                     continue;
                 }
@@ -859,12 +855,6 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                     string sColName = LookupColumn.FormatColumnName(colDesc);					
 
                     object val = drSource[sColName];
-                    string sVal = null;
-                    if (val != null && val != DBNull.Value)
-                    {
-                        string test = (string) val;
-                        sVal = test;
-                    }
 
                     // Every descriptor column of every data row adds exactly one entry, so the
                     // flat array stays row-major with colDescCol.Count cells per row. Each value
