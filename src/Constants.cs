@@ -33,8 +33,8 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
   internal enum RowWeight
   {
     /// <summary>
-    /// The weights lie just above 16-bit range, so these special rows sort after ordinary weights
-    /// of 65534 or less, in the order DefaultNew, Unmatched, Invertible.
+    /// The weights lie at the top of the 16-bit range and just above it, so these special rows
+    /// sort after ordinary weights of 65534 or less, in the order DefaultNew, Unmatched, Invertible.
     /// </summary>
     DefaultNew = 65535,
     Unmatched = 65536,

@@ -319,7 +319,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 			if (GetOutputColumnCount() < 1)
 				return ValidationError.NoLookupParameter;
 				
-			// Check InLookpColumns for null entries, or incorrectly
+			// Check input columns for null entries, or incorrectly
 			// formatted entries.
             
 			ValidationError valRet = ValidationError.Success;

@@ -187,7 +187,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
         /// Since floating point operations are notoriously innaccurate we should avoid
         /// doing exact matches if we are looking for a numeric value. Dealing porperly
         /// with significant digits is to complicated, we will just have to settle for some
-        /// arbitrary value UTIL.TOL. Note that this value can be modified as necessary...
+        /// arbitrary value FUZZTOL. Note that this value can be modified as necessary...
         /// </summary>
         /// <param name="fVal1">First value</param>
         /// <param name="fVal2">Second value</param>
