@@ -206,10 +206,10 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
       /// <summary>
       /// Constructs an Enumerator for the collection...
       /// </summary>
-      /// <param name="rcc"></param>
-      public Enumerator(LookupColumnCollection rcc)
+      /// <param name="collection"></param>
+      public Enumerator(LookupColumnCollection collection)
       {
-        mCollection = rcc;
+        mCollection = collection;
       }
 
       /// <summary>
